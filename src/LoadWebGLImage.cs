@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Button))]
+public class LoadWebGLImage : MonoBehaviour, IPointerDownHandler
+{
+    /// <summary>
+    /// Kept empty to satisfy IPointerDownHandler.
+    /// </summary>
+    public void OnPointerDown(PointerEventData eventData)
+    {
+    }
+
+    public void DisableGameObject()
+    {
+        // Hides the grandparent, which holds the button's whole panel.
+        gameObject.transform.parent.parent.gameObject.SetActive(false);
+    }
+
+    private IEnumerator OutputRoutine(string url)
+    {
+        // Fetches the map image as a texture from the url and passes it to ControlManager, then
+        // hides the panel.
+        var loader = new WWW(url);
+        yield return loader;
+        var tex = loader.texture;
+        ControlManager.current.ReadMapWebGL(tex);
+        gameObject.transform.parent.parent.gameObject.SetActive(false);
+    }
+}

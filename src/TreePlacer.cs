@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class TreePlacer : MonoBehaviour {
+    private bool turn;
+    private MeshRenderer mf;
+    private MeshFilter mr;
+    [SerializeField] private Mesh[] meshes;
+    [SerializeField] private Material[] materials;
+
+    void Start() {
+        ControlManager.current.onBuildingRemove += OnBuildingRemove;
+        ControlManager.current.onSaveEvent += OnSaveEvent;
+        ControlManager.current.onLoadEvent += OnLoadEvent;
+        ControlManager.current.onStateStateChange += StateStateChange;
+        mf = GetComponent<MeshRenderer>();
+        mr = GetComponent<MeshFilter>();
+        mf.enabled = false;
+        // Starts hidden after subscribing; the handlers stay registered while inactive.
+        gameObject.SetActive(false);
+    }
+
+    void OnBuildingRemove(int i) {
+    }
+
+    void OnSaveEvent() {
+    }
+
+    void OnLoadEvent() {
+    }
+
+
+    void StateStateChange() {
+        // Shown only in state 8 with a sub-state other than 0 or 4. Meshes and materials are
+        // indexed by sub-state minus 1, so sub-state 1 uses entry 0.
+        if (InfoHolder.GetStateState() != 0 && InfoHolder.GetStateState() != 4 && InfoHolder.GetState() == 8) {
+            mf.enabled = true;
+            mr.sharedMesh = meshes[InfoHolder.GetStateState() - 1];
+            mf.sharedMaterial = materials[InfoHolder.GetStateState() - 1];
+        } else {
+            mf.enabled = false;
+        }
+    }
+
+    void Update() {
+        // GetMouseButton is true every frame while held, so PlaceTree is called each frame with
+        // the position truncated to whole cells.
+        if (Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject() && InfoHolder.GetStateState() != 0 && InfoHolder.GetStateState() != 4) {
+            MakeGrid.current.PlaceTree((int)transform.position.x, (int)transform.position.z, InfoHolder.GetStateState());
+        }
+    }
+}
