@@ -31,13 +31,8 @@ public class StartTests : SceneTest
 
         var minimap = new Texture2D(2, 2);
         Assert.True(minimap.LoadImage(File.ReadAllBytes(png)));
-        AssertColor(Host.SceneBuilder.MapColors[1], minimap.GetPixel(72 + 56, 87 + 50));
-        AssertColor(Host.SceneBuilder.MapColors[8], minimap.GetPixel(72 + 3, 87 + 50));
-        AssertColor(Host.SceneBuilder.MapColors[8], minimap.GetPixel(72 + 56, 87 + 2));
-    }
-
-    protected static void AssertColor(Color expected, Color actual)
-    {
-        Assert.True(Vector3.Distance(new Vector3(expected.r, expected.g, expected.b), new Vector3(actual.r, actual.g, actual.b)) < 0.01f, $"expected {expected}, got {actual}");
+        AssertColor(MapColor(1), minimap.GetPixel(72 + 56, 87 + 50));
+        AssertColor(MapColor(8), minimap.GetPixel(72 + 3, 87 + 50));
+        AssertColor(MapColor(8), minimap.GetPixel(72 + 56, 87 + 2));
     }
 }

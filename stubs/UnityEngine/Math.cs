@@ -87,8 +87,7 @@ namespace UnityEngine
         static float Wrap(double radians)
         {
             float d = (float)(radians * 180.0 / Math.PI);
-            d = (float)Math.Round(d, 2);
-            return d < 0 ? d + 360 : d == 360 ? 0 : d;
+            return (float)((Math.Round(d, 2) % 360 + 360) % 360);
         }
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
