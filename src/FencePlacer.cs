@@ -73,5 +73,9 @@ public class FencePlacer : MonoBehaviour
             MakeGrid.current.CalculateFenceShape((int)transform.position.x, (int)transform.position.z-1, 2);
             MakeGrid.current.CalculateFenceShape((int)transform.position.x, (int)transform.position.z+1, 2);
         }
+        if ((Input.GetMouseButton(1) || Input.GetKey(KeyCode.Delete)) && !EventSystem.current.IsPointerOverGameObject() && MakeGrid.current.GetFenceType((int)transform.position.x, (int)transform.position.z) != 0)
+        {
+            MakeGrid.current.RemoveFence((int)transform.position.x, (int)transform.position.z);
+        }
     }
 }

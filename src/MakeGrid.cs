@@ -557,20 +557,20 @@ public class MakeGrid : MonoBehaviour {
                 return true;
             if (corners && y > 0 && array[x - 1, y - 1] == value)
                 return true;
-            if (corners && y < rows-1 && array[x - 1, y + 1] == value)
+            if (corners && y < columns - 1 && array[x - 1, y + 1] == value)
                 return true;
         }
-        if (x < columns - 1) {
+        if (x < rows - 1) {
             if (array[x + 1, y] == value)
                 return true;
             if (corners && y > 0 && array[x + 1, y - 1] == value)
                 return true;
-            if (corners && y < rows - 1 && array[x + 1, y + 1] == value)
+            if (corners && y < columns - 1 && array[x + 1, y + 1] == value)
                 return true;
         }
         if (y > 0 && array[x, y - 1] == value)
             return true;
-        if (y < rows - 1 && array[x, y + 1] == value)
+        if (y < columns - 1 && array[x, y + 1] == value)
             return true;
 
         return false;
@@ -586,20 +586,20 @@ public class MakeGrid : MonoBehaviour {
                 return false;
             if (corners && y > 0 && cubeArray[x - 1, y - 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
                 return false;
-            if (corners && y < rows - 1 && cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
+            if (corners && y < columns - 1 && cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
                 return false;
         }
-        if (x < columns - 1) {
+        if (x < rows - 1) {
             if (cubeArray[x + 1, y].GetComponent<CubeInfoHolder>().GetHeight() != value)
                 return false;
             if (corners && y > 0 && cubeArray[x + 1, y - 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
                 return false;
-            if (corners && y < rows - 1 && cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
+            if (corners && y < columns - 1 && cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
                 return false;
         }
         if (y > 0 && cubeArray[x, y - 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
             return false;
-        if (y < rows - 1 && cubeArray[x, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
+        if (y < columns - 1 && cubeArray[x, y + 1].GetComponent<CubeInfoHolder>().GetHeight() != value)
             return false;
 
         return true;
@@ -615,20 +615,20 @@ public class MakeGrid : MonoBehaviour {
                 return true;
             if (corners && y > 0 && cubeArray[x - 1, y - 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x - 1, y - 1].GetComponent<CubeInfoHolder>().GetCorner()))
                 return true;
-            if (corners && y < rows - 1 && cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetCorner()))
+            if (corners && y < columns - 1 && cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x - 1, y + 1].GetComponent<CubeInfoHolder>().GetCorner()))
                 return true;
         }
-        if (x < columns - 1) {
+        if (x < rows - 1) {
             if (cubeArray[x + 1, y].GetComponent<CubeInfoHolder>().GetState() == 1)
                 return true;
             if (corners && y > 0 && cubeArray[x + 1, y - 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x + 1, y - 1].GetComponent<CubeInfoHolder>().GetCorner()))
                 return true;
-            if (corners && y < rows - 1 && cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetCorner()))
+            if (corners && y < columns - 1 && cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1 && (!rounded || !cubeArray[x + 1, y + 1].GetComponent<CubeInfoHolder>().GetCorner()))
                 return true;
         }
         if (y > 0 && cubeArray[x, y - 1].GetComponent<CubeInfoHolder>().GetState() == 1)
             return true;
-        if (y < rows - 1 && cubeArray[x, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1)
+        if (y < columns - 1 && cubeArray[x, y + 1].GetComponent<CubeInfoHolder>().GetState() == 1)
             return true;
 
         return false;

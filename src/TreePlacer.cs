@@ -48,5 +48,9 @@ public class TreePlacer : MonoBehaviour {
         if (Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject() && InfoHolder.GetStateState() != 0 && InfoHolder.GetStateState() != 4) {
             MakeGrid.current.PlaceTree((int)transform.position.x, (int)transform.position.z, InfoHolder.GetStateState());
         }
+        // A tile without a fence holds either a tree or nothing in the shared object slot.
+        if ((Input.GetMouseButton(1) || Input.GetKey(KeyCode.Delete)) && !EventSystem.current.IsPointerOverGameObject() && MakeGrid.current.GetFenceType((int)transform.position.x, (int)transform.position.z) == 0) {
+            MakeGrid.current.RemoveTree((int)transform.position.x, (int)transform.position.z);
+        }
     }
 }

@@ -82,6 +82,11 @@ public abstract class SceneTest : IDisposable
         Assert.True(Vector3.Distance(new Vector3(expected.r, expected.g, expected.b), new Vector3(actual.r, actual.g, actual.b)) < 0.01f, $"expected {expected}, got {actual}");
     }
 
+    protected static GameObject[] Placed(string name) => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Engine.Objects, o => o.name == name + "(Clone)"));
+
+    /// <summary>A left click on each tile in turn.</summary>
+    protected static string[] Clicks(params (int x, int z)[] tiles) => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.SelectMany(tiles, t => new[] { $"mouse {t.x} {t.z}", "click 0" }));
+
     protected static Color MapColor(int i) => Host.SceneBuilder.MapColors[i];
 
     public void Dispose()
