@@ -20,6 +20,14 @@ public class LoadWebGL : MonoBehaviour, IPointerDownHandler
         gameObject.transform.parent.parent.gameObject.SetActive(false);
     }
 
+    /// <summary>
+    /// Called by the web page with the url of the file the user chose.
+    /// </summary>
+    public void OnFileUpload(string url)
+    {
+        StartCoroutine(OutputRoutine(url));
+    }
+
     private IEnumerator OutputRoutine(string url)
     {
         // Fetches the saved layout bytes from the url and hands them to ControlManager, then hides

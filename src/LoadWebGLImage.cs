@@ -20,6 +20,14 @@ public class LoadWebGLImage : MonoBehaviour, IPointerDownHandler
         gameObject.transform.parent.parent.gameObject.SetActive(false);
     }
 
+    /// <summary>
+    /// Called by the web page with the url of the file the user chose.
+    /// </summary>
+    public void OnFileUpload(string url)
+    {
+        StartCoroutine(OutputRoutine(url));
+    }
+
     private IEnumerator OutputRoutine(string url)
     {
         // Fetches the map image as a texture from the url and passes it to ControlManager, then

@@ -1013,7 +1013,7 @@ public class MakeGrid : MonoBehaviour {
 
 
                     cubeArray[i, j].GetComponent<CubeInfoHolder>().SetWaterfallState(0);
-                    cubeArray[i, j].GetComponent<CubeInfoHolder>().SetPathState(SaveData.current.cubedata[i * columns + j].pathtype);
+                    cubeArray[i, j].GetComponent<CubeInfoHolder>().SetPathState(SaveData.current.cubedata[i * columns + j].pathtype != 0 ? 1 : 0);
 
                     sand[i, j] = SaveData.current.cubedata[i * columns + j].sand;
 

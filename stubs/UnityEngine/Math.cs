@@ -113,10 +113,13 @@ namespace UnityEngine
             float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2, xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
             float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
             return new Vector3(
-                (1 - (yy + zz)) * v.x + (xy - wz) * v.y + (xz + wy) * v.z,
-                (xy + wz) * v.x + (1 - (xx + zz)) * v.y + (yz - wx) * v.z,
-                (xz - wy) * v.x + (yz + wx) * v.y + (1 - (xx + yy)) * v.z);
+                Snap(1 - (yy + zz)) * v.x + Snap(xy - wz) * v.y + Snap(xz + wy) * v.z,
+                Snap(xy + wz) * v.x + Snap(1 - (xx + zz)) * v.y + Snap(yz - wx) * v.z,
+                Snap(xz - wy) * v.x + Snap(yz + wx) * v.y + Snap(1 - (xx + yy)) * v.z);
         }
+
+        // Quarter turns rotate exactly, so tiles and placed objects keep their quarter-unit places.
+        static float Snap(float m) => Math.Abs(m) < 1e-6f ? 0 : Math.Abs(Math.Abs(m) - 1) < 1e-6f ? Math.Sign(m) : m;
     }
 
     public struct Color
