@@ -1403,9 +1403,9 @@ public class MakeGrid : MonoBehaviour {
         int zoomcache = zoomstage;
         //Move the visible ring of cube holders along with the camera.
         if (translationX != 0 || translationY != 0 || Input.GetMouseButtonDown(1) || dragmove.magnitude > 0.1f) {
-            // Clamped to the holder size itself, not to size - 1.
-            currentPosx = Mathf.Clamp(Mathf.CeilToInt((centerTransform.position.x) / chunksize - 0.95f), 0, cubeholdsizex);
-            currentPosy = Mathf.Clamp(Mathf.CeilToInt((centerTransform.position.z) / chunksize - 0.95f), 0, cubeholdsizey);
+            // Clamped to the last holder, since the centre may overhang the grid in z.
+            currentPosx = Mathf.Clamp(Mathf.CeilToInt((centerTransform.position.x) / chunksize - 0.95f), 0, cubeholdsizex - 1);
+            currentPosy = Mathf.Clamp(Mathf.CeilToInt((centerTransform.position.z) / chunksize - 0.95f), 0, cubeholdsizey - 1);
             // When moving left, the new column on the left edge of the ring is shown and the old
             // column on the right edge is hidden. Mathf.Min and Mathf.Max clamp the column ends to
             // the grid.
