@@ -9,8 +9,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Minus = 45, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53,
-        Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57, Equals = 61, B = 98, E = 101, F = 102, G = 103,
+        Minus = 45, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53,
+        Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Equals = 61, B = 98, E = 101, F = 102, G = 103,
         H = 104, I = 105, M = 109, Q = 113, R = 114, T = 116, Delete = 127,
     }
 
