@@ -64,20 +64,12 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => objects.FirstOrDefault(o => !o.destroyed && o.name == name);
 
+        /// <summary>The list the frame, the raycasts or Camera.main find this kind of component in.</summary>
+        static System.Collections.IList Registry(Component c) => c is MonoBehaviour ? behaviours : c is BoxCollider ? boxes : c is Camera ? cameras : null;
+
         internal static void Added(Component c)
         {
-            if (c is MonoBehaviour mb)
-            {
-                behaviours.Add(mb);
-            }
-            else if (c is BoxCollider box)
-            {
-                boxes.Add(box);
-            }
-            else if (c is Camera cam)
-            {
-                cameras.Add(cam);
-            }
+            Registry(c)?.Add(c);
             if (!loading && c.gameObject.activeInHierarchy)
             {
                 Wake(c);
@@ -278,18 +270,7 @@ namespace UnityEngine
         static void Forget(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour mb)
-            {
-                behaviours.Remove(mb);
-            }
-            else if (c is BoxCollider box)
-            {
-                boxes.Remove(box);
-            }
-            else if (c is Camera cam)
-            {
-                cameras.Remove(cam);
-            }
+            Registry(c)?.Remove(c);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
