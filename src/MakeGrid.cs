@@ -1311,10 +1311,10 @@ public class MakeGrid : MonoBehaviour {
                     GetClampedCHA(currentPosx + j, currentPosy + 3).SetActive(false);
                 }
             }
-            GetClampedCHA(currentPosx - 3, currentPosy - 3).SetActive(false);
-            GetClampedCHA(currentPosx - 3, currentPosy + 3).SetActive(false);
-            GetClampedCHA(currentPosx + 3, currentPosy - 3).SetActive(false);
-            GetClampedCHA(currentPosx + 3, currentPosy + 3).SetActive(false);
+            if (currentPosx > 2 && currentPosy > 2) GetClampedCHA(currentPosx - 3, currentPosy - 3).SetActive(false);
+            if (currentPosx > 2 && currentPosy < cubeholdsizey - 3) GetClampedCHA(currentPosx - 3, currentPosy + 3).SetActive(false);
+            if (currentPosx < cubeholdsizex - 3 && currentPosy > 2) GetClampedCHA(currentPosx + 3, currentPosy - 3).SetActive(false);
+            if (currentPosx < cubeholdsizex - 3 && currentPosy < cubeholdsizey - 3) GetClampedCHA(currentPosx + 3, currentPosy + 3).SetActive(false);
             zoomstage = 1;
         }
         if (zoom > 50 && zoomstage == 2) {
@@ -1371,10 +1371,10 @@ public class MakeGrid : MonoBehaviour {
 
                 }
             }
-            GetClampedCHA(currentPosx - 4, currentPosy - 4).SetActive(false);
-            GetClampedCHA(currentPosx - 4, currentPosy + 4).SetActive(false);
-            GetClampedCHA(currentPosx + 4, currentPosy - 4).SetActive(false);
-            GetClampedCHA(currentPosx + 4, currentPosy + 4).SetActive(false);
+            if (currentPosx > 3 && currentPosy > 3) GetClampedCHA(currentPosx - 4, currentPosy - 4).SetActive(false);
+            if (currentPosx > 3 && currentPosy < cubeholdsizey - 4) GetClampedCHA(currentPosx - 4, currentPosy + 4).SetActive(false);
+            if (currentPosx < cubeholdsizex - 4 && currentPosy > 3) GetClampedCHA(currentPosx + 4, currentPosy - 4).SetActive(false);
+            if (currentPosx < cubeholdsizex - 4 && currentPosy < cubeholdsizey - 4) GetClampedCHA(currentPosx + 4, currentPosy + 4).SetActive(false);
             zoomstage = 2;
         }
         if(zoom < 3.25 && zoomstage == 1) {
@@ -1393,10 +1393,10 @@ public class MakeGrid : MonoBehaviour {
 
                 }
             }
-            GetClampedCHA(currentPosx - 2, currentPosy + 2).SetActive(false);
-            GetClampedCHA(currentPosx + 2, currentPosy + 2).SetActive(false);
-            GetClampedCHA(currentPosx - 2, currentPosy - 2).SetActive(false);
-            GetClampedCHA(currentPosx + 2, currentPosy - 2).SetActive(false);
+            if (currentPosx > 1 && currentPosy < cubeholdsizey - 2) GetClampedCHA(currentPosx - 2, currentPosy + 2).SetActive(false);
+            if (currentPosx < cubeholdsizex - 2 && currentPosy < cubeholdsizey - 2) GetClampedCHA(currentPosx + 2, currentPosy + 2).SetActive(false);
+            if (currentPosx > 1 && currentPosy > 1) GetClampedCHA(currentPosx - 2, currentPosy - 2).SetActive(false);
+            if (currentPosx < cubeholdsizex - 2 && currentPosy > 1) GetClampedCHA(currentPosx + 2, currentPosy - 2).SetActive(false);
             zoomstage = 0;
         }
         // Holds the stage before the movement code runs.

@@ -114,6 +114,14 @@ public class InterfaceTests : SceneTest
     }
 
     [Fact]
+    public void ZoomingOutAndInNearACornerKeepsTheRingAroundTheCamera()
+    {
+        var chunks = Field<GameObject[,]>(MakeGrid.current, "cubeHolderArray");
+        Run("axis -4 -4", "frames 60", "axis 0 0", "scroll -1", "scroll 1");
+        Assert.All(Enumerable.Range(0, 9), i => Assert.True(chunks[i / 3, i % 3].activeSelf, $"chunk {i / 3}, {i % 3}"));
+    }
+
+    [Fact]
     public void KeysToggleGridGrassBobControlsAndMinimap()
     {
         Run("key G", "key T", "key B", "key M");
