@@ -18,7 +18,8 @@ public class SaveData
         }
         set
         {
-            _current = value;
+            // A failed load hands null: the current data, kept up to date by the placers, stays.
+            _current = value ?? _current;
         }
     }
 

@@ -124,10 +124,15 @@ public class FileTests : SceneTest
     }
 
     [Fact]
-    public void FileThatIsNoSaveOrCancelledDialogLeavesTheProgramRunning()
+    public void FileThatIsNoSaveOrCancelledDialogLeavesTheIslandAsItWas()
     {
         Run("key Alpha2");
         Run(Stroke(0, (56, 56)));
+        Run("key Alpha4", "button Building0");
+        Run(Clicks((50, 50), (50, 60)));
+        Run("key Alpha5", "button BridgeIncline1");
+        Run(Clicks((62, 66)));
+        Run("key Alpha1");
         string junk = Path.Combine(folder, "junk.island");
         File.WriteAllText(junk, "no save");
         string output = Run("button Menu", "button Load", junk, "button Load", "", "upload UploadSave " + junk, "frames 2", "button LoadLast", "look");
@@ -135,6 +140,8 @@ public class FileTests : SceneTest
         Assert.DoesNotContain("Exception", output);
         Assert.Contains("grid 112 x 96 tiles", output);
         Assert.Equal(1, Info(56, 56).GetHeight());
+        Assert.Equal(2, Placed("House").Length);
+        Assert.Single(Placed("ShortBridge"));
         Assert.Null(SerializationManager.Load(junk));
     }
 

@@ -79,10 +79,12 @@ public class MapImportTests : SceneTest
         File.WriteAllText(text, "not a picture");
         string small = Screenshot("small.png", 100, 100, Area0, Color.black);
         string missing = Path.Combine(folder, "missing.png");
+        string noImage = Path.Combine(folder, "shot.png");
+        File.WriteAllText(noImage, "not a picture either");
 
-        string output = Run("button Menu", "button ReadMap", text, "button ReadMap", small, "button ReadMap", missing, "button ReadMap", "", "upload UploadMap " + small, "frames 32");
+        string output = Run("button Menu", "button ReadMap", noImage, "button ReadMap", text, "button ReadMap", small, "button ReadMap", missing, "button ReadMap", "", "upload UploadMap " + small, "frames 32");
         Assert.Contains("message: File must be a jpg, jpeg, png, or jfif", output);
-        Assert.Equal(2, output.Split("message: File must be 1280 x 720. Please make sure you are using a screenshot of your full map.").Length - 1);
+        Assert.Equal(3, output.Split("message: File must be 1280 x 720. Please make sure you are using a screenshot of your full map.").Length - 1);
         Assert.Contains("message: Could not find file at " + missing, output);
         Assert.DoesNotContain("Exception", output);
         Assert.True(MakeGrid.current.GetSand(3, 50));

@@ -22,7 +22,7 @@ public abstract class SceneTest : IDisposable
         Engine.Unload();
         InfoHolder.SetState(1);
         InfoHolder.SetPlatformPath(null);
-        SaveData.current = null;
+        SaveData.current = new SaveData();
         Console.SetOut(TextWriter.Null);
         Program.Start();
     }

@@ -141,7 +141,8 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        /// <summary>Decodes PNG or JPEG; the texture takes the image's size. False for data that is no image.</summary>
+        /// <summary>Decodes PNG or JPEG; the texture takes the image's size. For data that is no
+        /// image: false, and the texture becomes an 8 x 8 error image, as Unity leaves it.</summary>
         public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             ImageResult image;
@@ -151,6 +152,8 @@ namespace UnityEngine
             }
             catch (Exception)
             {
+                tex.Resize(8, 8);
+                Array.Fill(tex.pixels, new Color(1, 0, 1, 1));
                 return false;
             }
             tex.Resize(image.Width, image.Height);
