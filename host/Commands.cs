@@ -84,7 +84,7 @@ namespace Host
                         break;
                     case "upload":
                         string url = new Uri(Path.GetFullPath(a[2])).AbsoluteUri;
-                        foreach (var c in Named(a[1]).GetComponents())
+                        foreach (var c in Shown(a[1]).GetComponents())
                         {
                             c.GetType().GetMethod("OnFileUpload")?.Invoke(c, new object[] { url });
                         }
@@ -126,20 +126,36 @@ namespace Host
 
         static string PathOf(GameObject o) => o.transform.parent == null ? o.name : PathOf(o.transform.parent.gameObject) + "/" + o.name;
 
-        static void Pointer(string name, bool over, params Action<Component, PointerEventData>[] steps)
+        /// <summary>The named object, if it takes pointer events and uploads: active, and no Canvas above it off.</summary>
+        static GameObject Shown(string name)
         {
             GameObject target = Named(name);
-            if (!target.activeInHierarchy)
+            bool shown = target.activeInHierarchy;
+            for (Transform t = target.transform; t != null; t = t.parent)
             {
-                throw new ArgumentException(name + " is not shown");
+                shown &= t.GetComponent<Canvas>()?.enabled != false;
             }
+            return shown ? target : throw new ArgumentException(name + " is not shown");
+        }
+
+        static void Pointer(string name, bool over, params Action<Component, PointerEventData>[] steps)
+        {
+            GameObject target = Shown(name);
             EventSystem.pointerOverUI = over;
             var data = new PointerEventData(EventSystem.current);
             foreach (var step in steps)
             {
                 foreach (var c in target.GetComponents())
                 {
-                    step(c, data);
+                    // As Unity's event system, a handler's exception is printed and the rest go on.
+                    try
+                    {
+                        step(c, data);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
                 }
             }
         }

@@ -146,6 +146,16 @@ public class FileTests : SceneTest
     }
 
     [Fact]
+    public void LoadThatThrowsIsPrintedAndTheProgramGoesOn()
+    {
+        string broken = Path.Combine(folder, "broken.island");
+        File.WriteAllText(broken, "{\"cubedata\":null}");
+        string output = Run("button Menu", "button Load", broken, "look");
+        Assert.Contains("System.NullReferenceException", output);
+        Assert.Contains("grid 112 x 96 tiles", output);
+    }
+
+    [Fact]
     public void SaveToAFolderThatCannotBeMadeSaysSo()
     {
         File.WriteAllText(Path.Combine(folder, "data"), "a file where the folder should be");

@@ -41,6 +41,24 @@ public class InterfaceTests : SceneTest
 
         Run("button Menu");
         Assert.True(Find("MenuPanel").activeSelf);
+        Run("button MenuPanel/Close");
+        Assert.False(Find("MenuPanel").activeSelf);
+    }
+
+    [Fact]
+    public void UiUnderAnOffCanvasOrClosedPanelTakesNoClicksOrUploads()
+    {
+        var minimap = Find("Minimap").transform;
+        string save = Path.Combine(folder, "data", "saves", "islandmanager.island");
+        Run("key Alpha2");
+        Run(Stroke(0, (56, 56)));
+        Run("button Menu", "button Save", "button Clear", "button MenuPanel/Close");
+
+        string output = Run("key M", "button Minimap", "button UploadPanel/Frame/Close", "upload UploadSave " + save, "frames 2", "key Alpha3", "key H", "key H", "button Path4");
+        Assert.Equal(3, output.Split("is not shown").Length - 1);
+        Assert.Equal(0.875f, minimap.localScale.x, 3);
+        Assert.Equal(0, InfoHolder.GetStateState());
+        Assert.Equal(0, Info(56, 56).GetHeight());
     }
 
     [Fact]

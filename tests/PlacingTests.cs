@@ -51,6 +51,10 @@ public class PlacingTests : SceneTest
         Assert.Contains("message: too close to another structure!", Run(Clicks((51, 51))));
         Assert.Contains("message: too close to a cliff!", Run(Clicks((60, 60))));
         Assert.Contains("message: too close to water!", Run(Clicks((50, 66))));
+        Run("key Alpha5", "button BridgeIncline0");
+        Run(Clicks((56, 56)));
+        Run("key Alpha4", "button Building0");
+        Assert.Contains("message: too close to another structure!", Run(Clicks((56, 56))));
         Assert.Single(Placed("House"));
         Assert.Equal(1, Count("Buildings", "houses"));
     }
@@ -93,6 +97,20 @@ public class PlacingTests : SceneTest
         Assert.Empty(Placed("Incline"));
         Assert.Empty(Placed("LongBridge"));
         Assert.Equal((0, 0), (Count("Structures", "inclines"), Count("Structures", "bridges")));
+    }
+
+    [Fact]
+    public void StructuresStandUprightAndLoadBackWithTheirScale()
+    {
+        Run("key Alpha5");
+        Run(Clicks((56, 56)));
+        Run("button BridgeIncline1");
+        Run(Clicks((62, 62)));
+        Assert.Equal("(270.00, 180.00, 0.00)", Assert.Single(Placed("Incline")).transform.rotation.eulerAngles.ToString());
+
+        Run("button Menu", "button Save", "button LoadLast", "frames 2");
+        Assert.Equal("(270.00, 180.00, 0.00)", Assert.Single(Placed("Incline")).transform.rotation.eulerAngles.ToString());
+        Assert.Equal("(0.87, 1.00, 0.67)", Assert.Single(Placed("ShortBridge")).transform.localScale.ToString());
     }
 
     [Fact]
