@@ -348,8 +348,12 @@ public class ControlManager : MonoBehaviour
     {
 
         string path = UnityEngine.Application.persistentDataPath;
+        if (!(SerializationManager.Load(path + "/saves/islandmanager.island") is SaveData data))
+        {
+            return;
+        }
         current.PreLoadEvent();
-        SaveData.current = (SaveData)SerializationManager.Load(path + "/saves/islandmanager.island");
+        SaveData.current = data;
         InfoHolder.SetLoading(true);
         current.LoadEvent();
         InfoHolder.SetState(1);
@@ -368,10 +372,10 @@ public class ControlManager : MonoBehaviour
         path = UnityEngine.Application.persistentDataPath;
 
         string[] paths = SFB.StandaloneFileBrowser.OpenFilePanel("Open File", path + "/saves", exts, true);
-        if (paths.Length >= 1)
+        if (paths.Length >= 1 && SerializationManager.Load(paths[0]) is SaveData data)
         {
             current.PreLoadEvent();
-            SaveData.current = (SaveData)SerializationManager.Load(paths[0]);
+            SaveData.current = data;
             InfoHolder.SetLoading(true);
             current.LoadEvent();
             InfoHolder.SetState(1);
@@ -384,8 +388,12 @@ public class ControlManager : MonoBehaviour
     public void LoadWebGL(byte[] bytes)
     {
         loadbytes = bytes;
+        if (!(SerializationManager.Load(loadbytes) is SaveData data))
+        {
+            return;
+        }
         current.PreLoadEvent();
-        SaveData.current = (SaveData)SerializationManager.Load(loadbytes);
+        SaveData.current = data;
         InfoHolder.SetLoading(true);
         current.LoadEvent();
         InfoHolder.SetState(1);

@@ -18,8 +18,7 @@ public class SaveData
         }
         set
         {
-            // A failed load hands null: the current data, kept up to date by the placers, stays.
-            _current = value ?? _current;
+            _current = value;
         }
     }
 

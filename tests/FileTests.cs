@@ -126,7 +126,7 @@ public class FileTests : SceneTest
     [Fact]
     public void FileThatIsNoSaveOrCancelledDialogLeavesTheIslandAsItWas()
     {
-        Run("key Alpha2");
+        Run("button Menu", "button Export", Path.Combine(folder, "before.island"), "button MenuPanel/Close", "key Alpha2");
         Run(Stroke(0, (56, 56)));
         Run("key Alpha4", "button Building0");
         Run(Clicks((50, 50), (50, 60)));
@@ -135,7 +135,8 @@ public class FileTests : SceneTest
         Run("key Alpha1");
         string junk = Path.Combine(folder, "junk.island");
         File.WriteAllText(junk, "no save");
-        string output = Run("button Menu", "button Load", junk, "button Load", "", "upload UploadSave " + junk, "frames 2", "button LoadLast", "look");
+        string image = Path.Combine(folder, "map.png");
+        string output = Run("minimap " + image, "button Menu", "button Load", image, "button Load", junk, "button Load", "", "upload UploadSave " + junk, "frames 2", "button LoadLast", "look");
 
         Assert.DoesNotContain("Exception", output);
         Assert.Contains("grid 112 x 96 tiles", output);
