@@ -1362,6 +1362,7 @@ public class CubeInfoHolder : MonoBehaviour
             {
                 if (((s & Sides.left) != 0 && (s & Sides.right) != 0)) 
                 {
+                    transform.rotation = Quaternion.Euler(new Vector3(-90, 0, 180));
                     mesh.sharedMesh = mg.GetCube(4);
                     corner = false;
                 }

@@ -114,9 +114,14 @@ public class FileTests : SceneTest
     {
         Run("key Alpha2");
         Run(Stroke(0, (56, 56)));
-        Run("button Menu", "button Save", "button Clear");
-        Run("button Load", SavePath);
+        Run("key Alpha1");
+        Run(Stroke(0, (60, 50), (61, 50), (62, 50)));
+        Run("button Menu", "button Save", "button Clear", "button MenuPanel/Close");
+        // The straight water loads back along x even where a line along z stood before.
+        Run(Stroke(0, (61, 49), (61, 50), (61, 51)));
+        Run("button Menu", "button Load", SavePath);
         Assert.Equal(1, Info(56, 56).GetHeight());
+        Assert.Equal("(270.00, 180.00, 0.00)", Tile(61, 50).transform.rotation.eulerAngles.ToString());
 
         Run("button Clear", "upload UploadSave " + SavePath, "frames 2");
         Assert.Equal(1, Info(56, 56).GetHeight());
