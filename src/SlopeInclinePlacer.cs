@@ -201,6 +201,9 @@ public class SlopeInclinePlacer : MonoBehaviour {
                 // The base orientation is applied first, then the saved step; for example, step 3
                 // adds 135 degrees.
                 bridgeholder[i].transform.Rotate(Vector3.forward * 45 * SaveData.current.bridgedata[i].rotation);
+                // The preview's scale at that step: narrowed on even steps, and on odd ones narrowed
+                // by 0.1 for the long bridge only.
+                bridgeholder[i].transform.localScale = Vector3.one - (Vector3.forward / 3) - (Vector3.right * (SaveData.current.bridgedata[i].rotation % 2 == 0 ? 0.13f : SaveData.current.bridgedata[i].length == 2 ? 0.1f : 0));
                 bridges++;
                 rotations[i] = SaveData.current.bridgedata[i].rotation;
                 lengths[i] = SaveData.current.bridgedata[i].length;

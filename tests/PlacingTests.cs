@@ -106,11 +106,15 @@ public class PlacingTests : SceneTest
         Run(Clicks((56, 56)));
         Run("button BridgeIncline1");
         Run(Clicks((62, 62)));
+        Run("button BridgeIncline3", "key E");
+        Run(Clicks((70, 62)));
         Assert.Equal("(270.00, 180.00, 0.00)", Assert.Single(Placed("Incline")).transform.rotation.eulerAngles.ToString());
+        Assert.Equal("(0.90, 1.00, 0.67)", Assert.Single(Placed("LongBridge")).transform.localScale.ToString());
 
         Run("button Menu", "button Save", "button LoadLast", "frames 2");
         Assert.Equal("(270.00, 180.00, 0.00)", Assert.Single(Placed("Incline")).transform.rotation.eulerAngles.ToString());
         Assert.Equal("(0.87, 1.00, 0.67)", Assert.Single(Placed("ShortBridge")).transform.localScale.ToString());
+        Assert.Equal("(0.90, 1.00, 0.67)", Assert.Single(Placed("LongBridge")).transform.localScale.ToString());
     }
 
     [Fact]
