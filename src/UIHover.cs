@@ -106,7 +106,7 @@ public class UIHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler,
             mat.DisableKeyword("USE_TEXTURE_ON");
             float t = InfoHolder.GetAC(0).Evaluate(clicktimer);
 
-            rt.localScale = Vector2.Lerp(homeScale, homeScale / 1.5f, t);
+            rt.localScale = Vector3.Lerp(homeScale, homeScale / 1.5f, t);
             img.color = Color.Lerp(homecolor, nothomecolor, t);
             childimg.color = Color.Lerp(Color.white, new Color(1, 1, 1, 0.3f), t);
 
@@ -194,10 +194,11 @@ public class UIHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler,
         {
             if (InfoHolder.GetState() == (int)state && InfoHolder.GetStateState() == statestate)
             {
-                hoverbuttonrt.localPosition = rt.localPosition;
-                hoverbutton.GetComponent<Image>().color = img.color;
-                txt.text = name;
-                textboxrt.anchoredPosition = rt.anchoredPosition + (Vector2.up * 208);
+                // Awake runs before Start, so the components are looked up here.
+                hoverbutton.GetComponent<RectTransform>().localPosition = GetComponent<RectTransform>().localPosition;
+                hoverbutton.GetComponent<Image>().color = GetComponent<Image>().color;
+                textbutton.GetComponentInChildren<Text>().text = name;
+                textbutton.GetComponent<RectTransform>().anchoredPosition = GetComponent<RectTransform>().anchoredPosition + (Vector2.up * 208);
             }
         }
     }
