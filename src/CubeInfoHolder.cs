@@ -509,12 +509,12 @@ public class CubeInfoHolder : MonoBehaviour
                     }
                     else if (temp == 0) // legal to be probably changing from humerous waterfall so refresh it !
                     {
-                        GetCubeInfo(i).CalculateMesh(0);
                         if (GetCubeInfo(i).waterfall != null)
                         {
                             Destroy(GetCubeInfo(i).waterfall);
                             GetCubeInfo(i).waterfallstate = 0;
                         }
+                        GetCubeInfo(i).CalculateMesh(0);
                     }
                     else GetCubeInfo(i).CalculateMesh(0); //just refresh the mesh for different color on waterfall
                 }
@@ -1261,8 +1261,8 @@ public class CubeInfoHolder : MonoBehaviour
                 if (waterfall != null)
                 {
                     Destroy(waterfall);
-                    waterfallstate = 0;
                 }
+                waterfallstate = 0;
             }
             else if (waterfallstate == 0)
             {

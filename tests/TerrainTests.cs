@@ -93,6 +93,22 @@ public class TerrainTests : SceneTest
         Assert.NotNull(Tile(60, 52).transform.Find("waterfall"));
         Assert.Equal(0, Info(60, 50).GetState());
         Assert.Null(Tile(60, 50).transform.Find("waterfall"));
+
+        // Water without a waterfall that a lowered neighbour makes illegal turns to ground and
+        // no longer counts as a waterfall feeding the tile beside it.
+        Run("key Alpha2");
+        Run(Block(0, 50, 60, 60, 66));
+        Run("key Alpha1");
+        Run(Stroke(0, (55, 63)));
+        Run("key Alpha2");
+        Run(Stroke(1, (54, 64)));
+        Run(Stroke(1, (56, 63)));
+        Run(Stroke(1, (53, 63)));
+        Run(Stroke(0, (54, 64)));
+        Assert.Equal(0, Info(55, 63).GetState());
+        Run("key Alpha1");
+        Run(Stroke(0, (54, 63)));
+        Assert.Equal(1, Field<int>(Info(54, 63), "waterfallstate"));
     }
 
     [Fact]
