@@ -994,6 +994,7 @@ public class MakeGrid : MonoBehaviour {
                     // If it is kept, PlaceFence reuses the object below.
                     if (fence[i, j] != 0 && SaveData.current.fence[i * columns + j] == 0) {
                         Destroy(fenceArray[i, j]);
+                        fenceArray[i, j] = null;
                     }
 
                     // Trees are always destroyed here and placed again from the save in the second

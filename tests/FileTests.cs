@@ -116,12 +116,19 @@ public class FileTests : SceneTest
         Run(Stroke(0, (56, 56)));
         Run("key Alpha1");
         Run(Stroke(0, (60, 50), (61, 50), (62, 50)));
+        Run("key Alpha8", "button Nature2");
+        Run(Clicks((66, 60)));
         Run("button Menu", "button Save", "button Clear", "button MenuPanel/Close");
-        // The straight water loads back along x even where a line along z stood before.
+        // The straight water loads back along x where a line along z stood before, and the tree
+        // where a fence stood.
+        Run("key Alpha1");
         Run(Stroke(0, (61, 49), (61, 50), (61, 51)));
+        Run("key Alpha6");
+        Run(Clicks((66, 60)));
         Run("button Menu", "button Load", SavePath);
         Assert.Equal(1, Info(56, 56).GetHeight());
         Assert.Equal("(270.00, 180.00, 0.00)", Tile(61, 50).transform.rotation.eulerAngles.ToString());
+        Assert.Single(Placed("RoundTree"));
 
         Run("button Clear", "upload UploadSave " + SavePath, "frames 2");
         Assert.Equal(1, Info(56, 56).GetHeight());
