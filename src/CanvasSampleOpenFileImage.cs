@@ -25,7 +25,7 @@ public class CanvasSampleOpenFileImage : MonoBehaviour, IPointerDownHandler {
     }
 
     private IEnumerator OutputRoutine(string url) {
-        var loader = new WWW(url);
+        using var loader = new WWW(url);
         yield return loader;
         // The texture is assigned only after the download finishes.
         output.texture = loader.texture;

@@ -34,7 +34,7 @@ public class CanvasSampleOpenFileTextMultiple : MonoBehaviour,IPointerDownHandle
     private IEnumerator OutputRoutine(string[] urlArr) {
         var outputText = "";
         for (int i = 0; i < urlArr.Length; i++) {
-            var loader = new WWW(urlArr[i]);
+            using var loader = new WWW(urlArr[i]);
             yield return loader;
             outputText += loader.text;
         }

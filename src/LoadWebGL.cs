@@ -32,7 +32,7 @@ public class LoadWebGL : MonoBehaviour, IPointerDownHandler
     {
         // Fetches the saved layout bytes from the url and hands them to ControlManager, then hides
         // the panel.
-        var loader = new WWW(url);
+        using var loader = new WWW(url);
         yield return loader;
         var tex = loader.bytes;
         ControlManager.current.LoadWebGL(tex);

@@ -108,9 +108,12 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    /// <summary>Reads a file:// url at once; the coroutine that yields it resumes next frame.</summary>
-    public class WWW
+    /// <summary>Reads a file:// url at once; the coroutine that yields it resumes next frame. It
+    /// holds no download to free, so Dispose does nothing.</summary>
+    public class WWW : IDisposable
     {
+        public void Dispose() { }
+
         public WWW(string url)
         {
             bytes = File.ReadAllBytes(new Uri(url).LocalPath);
