@@ -34,8 +34,7 @@ public class LoadWebGL : MonoBehaviour, IPointerDownHandler
         // the panel.
         using var loader = new WWW(url);
         yield return loader;
-        var tex = loader.bytes;
-        ControlManager.current.LoadWebGL(tex);
+        ControlManager.current.LoadWebGL(loader.bytes);
         gameObject.transform.parent.parent.gameObject.SetActive(false);
     }
 }

@@ -34,8 +34,7 @@ public class LoadWebGLImage : MonoBehaviour, IPointerDownHandler
         // hides the panel.
         var loader = new WWW(url);
         yield return loader;
-        var tex = loader.texture;
-        ControlManager.current.ReadMapWebGL(tex);
+        ControlManager.current.ReadMapWebGL(loader.texture);
         gameObject.transform.parent.parent.gameObject.SetActive(false);
     }
 }

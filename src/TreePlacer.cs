@@ -3,8 +3,8 @@ using UnityEngine.EventSystems;
 
 public class TreePlacer : MonoBehaviour {
     private bool turn;
-    private MeshRenderer mf;
-    private MeshFilter mr;
+    private MeshRenderer mr;
+    private MeshFilter mf;
     [SerializeField] private Mesh[] meshes;
     [SerializeField] private Material[] materials;
 
@@ -13,9 +13,9 @@ public class TreePlacer : MonoBehaviour {
         ControlManager.current.onSaveEvent += OnSaveEvent;
         ControlManager.current.onLoadEvent += OnLoadEvent;
         ControlManager.current.onStateStateChange += StateStateChange;
-        mf = GetComponent<MeshRenderer>();
-        mr = GetComponent<MeshFilter>();
-        mf.enabled = false;
+        mr = GetComponent<MeshRenderer>();
+        mf = GetComponent<MeshFilter>();
+        mr.enabled = false;
         // Starts hidden after subscribing; the handlers stay registered while inactive.
         gameObject.SetActive(false);
     }
@@ -34,11 +34,11 @@ public class TreePlacer : MonoBehaviour {
         // Shown only in state 8 with a sub-state other than 0 or 4. Meshes and materials are
         // indexed by sub-state minus 1, so sub-state 1 uses entry 0.
         if (InfoHolder.GetStateState() != 0 && InfoHolder.GetStateState() != 4 && InfoHolder.GetState() == 8) {
-            mf.enabled = true;
-            mr.sharedMesh = meshes[InfoHolder.GetStateState() - 1];
-            mf.sharedMaterial = materials[InfoHolder.GetStateState() - 1];
+            mr.enabled = true;
+            mf.sharedMesh = meshes[InfoHolder.GetStateState() - 1];
+            mr.sharedMaterial = materials[InfoHolder.GetStateState() - 1];
         } else {
-            mf.enabled = false;
+            mr.enabled = false;
         }
     }
 
