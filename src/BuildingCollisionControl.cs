@@ -56,9 +56,8 @@ public class BuildingCollisionControl : MonoBehaviour
             float x = transform.position.x;
             float y = transform.position.y;
             float z = transform.position.z;
-            // This local value shadows the serialized id; the id is reached through this.value
-            // below. 0 means OK, 1 structure, 2 cliff, 3 water.
-            int value = 0;
+            // 0 means OK, 1 structure, 2 cliff, 3 water.
+            int reason = 0;
             int cliffcheck = 0;
             for (int i = 0; i < width; i++)
             {
@@ -71,7 +70,7 @@ public class BuildingCollisionControl : MonoBehaviour
                     {
                         if (hit.collider.gameObject.layer == 8)
                         {
-                            value = 1;
+                            reason = 1;
                             break;
                         }
                         else if(hit.collider.gameObject.layer == 11)
@@ -85,16 +84,16 @@ public class BuildingCollisionControl : MonoBehaviour
                             }
                             else if (cliffcheck != cf.GetHeight())
                             {
-                                value = 2;
+                                reason = 2;
                                 break;
                             }
                             if (cf.GetState() != 0)
                             {
                                 // For id 2 the first row may be non-zero state ground, so it can
                                 // sit at a water edge.
-                                if (!(this.value == 2 && j == 0))
+                                if (!(value == 2 && j == 0))
                                 {
-                                    value = 3;
+                                    reason = 3;
                                     break;
                                 }
                             }
@@ -102,28 +101,28 @@ public class BuildingCollisionControl : MonoBehaviour
                         }
                     }
                 }
-                if (value != 0)
+                if (reason != 0)
                 {
                     break;
                 }
             }
-            if (value != 0)
+            if (reason != 0)
             {
-                if (value == 1)
+                if (reason == 1)
                 {
                     ControlManager.current.SendPlayerMessage("too close to another structure!");
                 }
-                if (value == 2)
+                if (reason == 2)
                 {
                     ControlManager.current.SendPlayerMessage("too close to a cliff!");
                 }
-                if (value == 3)
+                if (reason == 3)
                 {
                     ControlManager.current.SendPlayerMessage("too close to water!");
                 }
                 // Reporting the removal keeps the placer's per-type count in line with the objects
                 // present.
-                ControlManager.current.BuildingRemove(this.value);
+                ControlManager.current.BuildingRemove(value);
                 Destroy(gameObject);
             }
         }

@@ -28,7 +28,7 @@ public class CameraMove : MonoBehaviour
     bool movingdown;
 
     Vector3 homePos;
-    Vector3 homequat;
+    Vector3 homeAngles;
 
     float zoom;
 
@@ -43,7 +43,7 @@ public class CameraMove : MonoBehaviour
     {
         state = 0;
         homePos = transform.localPosition;
-        homequat = transform.localEulerAngles;
+        homeAngles = transform.localEulerAngles;
         fogdist = 16.7f;
         mat = gom.GetComponent<Image>().materialForRendering;
         offsetzoom2 = 1;
@@ -89,7 +89,7 @@ public class CameraMove : MonoBehaviour
             // Each transition starts from the current pose, so a key pressed mid-move carries on
             // smoothly.
             homePos = transform.localPosition;
-            homequat = transform.localEulerAngles;
+            homeAngles = transform.localEulerAngles;
         }
         else if(Input.GetKeyDown(KeyCode.R) && state == 1)
         {
@@ -98,7 +98,7 @@ public class CameraMove : MonoBehaviour
             movingup = true;
             movingdown = false;
             homePos = transform.localPosition;
-            homequat = transform.localEulerAngles;
+            homeAngles = transform.localEulerAngles;
         }
         else if(Input.GetKeyDown(KeyCode.F) && state == 1)
         {
@@ -107,7 +107,7 @@ public class CameraMove : MonoBehaviour
             movingdown = true;
             movingup = false;
             homePos = transform.localPosition;
-            homequat = transform.localEulerAngles;
+            homeAngles = transform.localEulerAngles;
         }
         else if (Input.GetKeyDown(KeyCode.F) && state == 2)
         {
@@ -116,7 +116,7 @@ public class CameraMove : MonoBehaviour
             movingdown = true;
             movingup = false;
             homePos = transform.localPosition;
-            homequat = transform.localEulerAngles;
+            homeAngles = transform.localEulerAngles;
         }
         if (movingup)
         {

@@ -490,8 +490,8 @@ public class CubeInfoHolder : MonoBehaviour
             {
                 if (GetCubeInfo(i).state == 1) //If waterfall
                 {
-                    int temp = GetCubeInfo(i).CheckWaterfallPlacement();
-                    if (temp == -1)  //not legal waterfall means changes colors and makes it a wall
+                    int placement = GetCubeInfo(i).CheckWaterfallPlacement();
+                    if (placement == -1)  //not legal waterfall means changes colors and makes it a wall
                     {
                         if (GetCubeInfo(i).waterfall != null)
                         {
@@ -507,7 +507,7 @@ public class CubeInfoHolder : MonoBehaviour
                         GetCubeInfo(2).WaterfallHelperCheckLegal(0);
                         GetCubeInfo(3).WaterfallHelperCheckLegal(1);
                     }
-                    else if (temp == 0) // legal to be probably changing from humerous waterfall so refresh it !
+                    else if (placement == 0) // legal to be probably changing from humerous waterfall so refresh it !
                     {
                         if (GetCubeInfo(i).waterfall != null)
                         {
@@ -1305,39 +1305,38 @@ public class CubeInfoHolder : MonoBehaviour
         if (state == 1)
         {
             Sides s = 0;
-            // This local shadows the state field; from here on state counts the open water sides,
-            // 0 to 4.
-            int state = 0;
+            // st counts the open water sides, 0 to 4.
+            int st = 0;
             // A missing neighbour counts as water, and the waterfall side counts as open as well,
             // so the edge mesh faces the drop.
             if (GetLeftState() == 1 || waterfallstate == 1)
             {
                 s |= Sides.left;
-                state++;
+                st++;
             }
             if (GetUpState() == 1 || waterfallstate == 2)
             {
                 s |= Sides.up;
-                state++;
+                st++;
             }
             if (GetRightState() == 1 || waterfallstate == 3)
             {
                 s |= Sides.right;
-                state++;
+                st++;
             }
             if (GetDownState() == 1 || waterfallstate == 4)
             {
                 s |= Sides.down;
-                state++;
+                st++;
             }
 
             rend.sharedMaterials = new Material[] {mg.GetGroundMat(sand), mg.GetStencilMat(height)};
 
-            if (state == 0)
+            if (st == 0)
             {
                 mesh.sharedMesh = mg.GetCube(1);
             }
-            if (state == 1)
+            if (st == 1)
             {
                 mesh.sharedMesh = mg.GetCube(2);
                 if ((s & Sides.up) != 0)
@@ -1358,7 +1357,7 @@ public class CubeInfoHolder : MonoBehaviour
                 }
                 corner = false;
             }
-            if (state == 2)
+            if (st == 2)
             {
                 if (((s & Sides.left) != 0 && (s & Sides.right) != 0)) 
                 {
@@ -1399,7 +1398,7 @@ public class CubeInfoHolder : MonoBehaviour
                 }
                 
             }
-            if (state == 3)
+            if (st == 3)
             {
                 mesh.sharedMesh = mg.GetCube(5);
                 if ((s & Sides.up) != 0 && (s & Sides.right) != 0 && (s & Sides.down) != 0)
@@ -1421,7 +1420,7 @@ public class CubeInfoHolder : MonoBehaviour
                 corner = false;
                 
             }
-            if (state == 4)
+            if (st == 4)
             {
                 // A tile surrounded by water on all sides has no ground edge, so only the water
                 // material is used.

@@ -59,15 +59,15 @@ public class FencePlacer : MonoBehaviour
         // skipped, and clicks over UI are ignored.
         if(Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject() && MakeGrid.current.GetFenceType((int)transform.position.x, (int)transform.position.z) == 0)
         {
-            int temp = 0;
+            int turned = 0;
             if (turn)
             {
-                temp = 1;
+                turned = 1;
             }
 
             // The cell takes orientation 1 when turned and 0 otherwise; each of its four
             // neighbours is recalculated with 2 so joins match the new fence.
-            MakeGrid.current.CalculateFenceShape((int)transform.position.x, (int)transform.position.z, temp);
+            MakeGrid.current.CalculateFenceShape((int)transform.position.x, (int)transform.position.z, turned);
             MakeGrid.current.CalculateFenceShape((int)transform.position.x -1, (int)transform.position.z, 2);
             MakeGrid.current.CalculateFenceShape((int)transform.position.x +1, (int)transform.position.z, 2);
             MakeGrid.current.CalculateFenceShape((int)transform.position.x, (int)transform.position.z-1, 2);
