@@ -29,7 +29,7 @@ public class BuildingPlacer : MonoBehaviour
     int houses;
     int yourhouses;
 
-    int buildtime;
+    int rebuildslot;
     bool doublecheck;
     Vector3 holdvect;
     int holdstate;
@@ -193,48 +193,48 @@ public class BuildingPlacer : MonoBehaviour
 
     /// <summary>
     /// A landmark is replaced over two frames. The click destroys the old one and stores its slot
-    /// in buildtime; the next frame builds the new one at the cursor.
+    /// in rebuildslot; the next frame builds the new one at the cursor.
     /// </summary>
     private void Update()
     {
         // Slot 0 can never be a landmark slot, so 0 safely means that no replacement is pending.
-        if (buildtime > 0)
+        if (rebuildslot > 0)
         {
             if (!doublecheck)
             {
                 // The 0.0625 drop lowers the building by a quarter of a stored unit, the same step
                 // used for saving.
-                buildingholder[buildtime] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 180)));
+                buildingholder[rebuildslot] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), ReturnRotation());
                 doublecheck = true;
             }
             else
             {
                 // If the new landmark removed itself during placement checks, the destroyed one is
                 // rebuilt from holdvect and holdstate.
-                if (buildingholder[buildtime] == null)
+                if (buildingholder[rebuildslot] == null)
                 {
-                    buildingholder[buildtime] = Instantiate(buildings[holdstate], holdvect, Quaternion.Euler(new Vector3(-90, 0, 180)));
+                    buildingholder[rebuildslot] = Instantiate(buildings[holdstate], holdvect, ReturnRotation());
                 }
-                buildtime = 0;
+                rebuildslot = 0;
                 doublecheck = false;
             }
         }
         if (Input.GetMouseButtonDown(0) && !EventSystem.current.IsPointerOverGameObject())
         {
-            int holdinfo = 0;
-            // holdinfo is the target slot: the next house index, 10 + player-house count, or the
+            int slot = 0;
+            // The target slot: the next house index, 10 + player-house count, or the
             // landmark slot 16 + state.
             if (state == 0)
             {
-                holdinfo = houses;
+                slot = houses;
             }
             else if (state == 1)
             {
-                holdinfo = 10 + yourhouses;
+                slot = 10 + yourhouses;
             }
             else
             {
-                holdinfo = 16 + state;
+                slot = 16 + state;
             }
             if (state < widthvalues.Length)
             {
@@ -244,7 +244,7 @@ public class BuildingPlacer : MonoBehaviour
                     {
                         if (buildingholder[i] == null)
                         {
-                            buildingholder[i] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 180)));
+                            buildingholder[i] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), ReturnRotation());
                             break;
                         }
                     }
@@ -262,7 +262,7 @@ public class BuildingPlacer : MonoBehaviour
                     {
                         if (buildingholder[10 + i] == null)
                         {
-                            buildingholder[10 + i] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 180)));
+                            buildingholder[10 + i] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), ReturnRotation());
                             break;
                         }
                     }
@@ -275,16 +275,16 @@ public class BuildingPlacer : MonoBehaviour
                 // Placing a landmark that already exists moves it instead of adding a second one.
                 if (state > 1)
                 {
-                    if (buildingholder[holdinfo] != null)
+                    if (buildingholder[slot] != null)
                     {
-                        holdvect = buildingholder[holdinfo].transform.position;
+                        holdvect = buildingholder[slot].transform.position;
                         holdstate = state;
-                        Destroy(buildingholder[holdinfo]);
-                        buildtime = holdinfo;
+                        Destroy(buildingholder[slot]);
+                        rebuildslot = slot;
                     }
                     else
                     {
-                        buildingholder[holdinfo] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), Quaternion.Euler(new Vector3(-90, 0, 180)));
+                        buildingholder[slot] = Instantiate(buildings[state], new Vector3(transform.position.x, transform.position.y - 0.0625f, transform.position.z), ReturnRotation());
                     }
                 }
             }
