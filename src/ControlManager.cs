@@ -237,14 +237,12 @@ public class ControlManager : MonoBehaviour
 
     public void SaveToDisk()
     {
-        string path = UnityEngine.Application.persistentDataPath;
         current.SaveEvent();
         SerializationManager.Save3("islandmanager", SaveData.current, false);
     }
 
     public void SaveToDiskAs()
     {
-        string path = UnityEngine.Application.persistentDataPath;
         current.SaveEvent();
         SerializationManager.Save3("islandmanager", SaveData.current, true);
     }
@@ -254,8 +252,7 @@ public class ControlManager : MonoBehaviour
 
         current.SaveEvent();
 
-        string path = "";
-        path = UnityEngine.Application.persistentDataPath;
+        string path = UnityEngine.Application.persistentDataPath;
 
         if (SerializationManager.Save("islandmanager", SaveData.current))
         {
@@ -368,8 +365,7 @@ public class ControlManager : MonoBehaviour
             new SFB.ExtensionFilter("Image Files", "png", "jpg", "jpeg", "jfif" )
         };
 
-        string path = "";
-        path = UnityEngine.Application.persistentDataPath;
+        string path = UnityEngine.Application.persistentDataPath;
 
         string[] paths = SFB.StandaloneFileBrowser.OpenFilePanel("Open File", path + "/saves", exts, true);
         if (paths.Length >= 1 && SerializationManager.Load(paths[0]) is SaveData data)

@@ -114,8 +114,8 @@ public class MakeGrid : MonoBehaviour {
         centerTransform = centerobject.transform;
 
         cubeArray = new GameObject[rows, columns]; //Cube array
-        cubeholdsizex = Mathf.CeilToInt((float)rows / (float)chunksize); //Cube holder array size
-        cubeholdsizey = Mathf.CeilToInt((float)columns / (float)chunksize);
+        cubeholdsizex = Mathf.CeilToInt((float)rows / chunksize); //Cube holder array size
+        cubeholdsizey = Mathf.CeilToInt((float)columns / chunksize);
 
         pathstate = new int[rows, columns];
         pathtype = new int[rows, columns];
@@ -742,29 +742,29 @@ public class MakeGrid : MonoBehaviour {
             int h = cubeArray[i, j].GetComponent<CubeInfoHolder>().GetHeight();
             // Reads all four direct neighbours with no bounds check. i and j must stay between 1
             // and the size minus 2.
-            int hstear = cubeArray[i - 1, j].GetComponent<CubeInfoHolder>().GetHeight();
-            int hs = cubeArray[i, j + 1].GetComponent<CubeInfoHolder>().GetHeight();
-            int hn = cubeArray[i + 1, j].GetComponent<CubeInfoHolder>().GetHeight();
-            int hnwest = cubeArray[i, j - 1].GetComponent<CubeInfoHolder>().GetHeight();
+            int hleft = cubeArray[i - 1, j].GetComponent<CubeInfoHolder>().GetHeight();
+            int hup = cubeArray[i, j + 1].GetComponent<CubeInfoHolder>().GetHeight();
+            int hright = cubeArray[i + 1, j].GetComponent<CubeInfoHolder>().GetHeight();
+            int hdown = cubeArray[i, j - 1].GetComponent<CubeInfoHolder>().GetHeight();
             int target = 0;
             Sides s = 0; //This part of the code notes what cube should be, since a value of 0 is impossible, use it as the base for skipping
 
 
             // A side only counts as connected when the neighbour has a fence and the same height.
             // Fences across a height step stay unjoined.
-            if (fence[i - 1, j] != 0 && h == hstear) {
+            if (fence[i - 1, j] != 0 && h == hleft) {
                 s |= Sides.left;
                 target++;
             }
-            if (fence[i, j + 1] != 0 && h == hs) {
+            if (fence[i, j + 1] != 0 && h == hup) {
                 s |= Sides.up;
                 target++;
             }
-            if (fence[i + 1, j] != 0 && h == hn) {
+            if (fence[i + 1, j] != 0 && h == hright) {
                 s |= Sides.right;
                 target++;
             }
-            if (fence[i, j - 1] != 0 && h == hnwest) {
+            if (fence[i, j - 1] != 0 && h == hdown) {
                 s |= Sides.down;
                 target++;
             }

@@ -60,7 +60,7 @@ public class SlopeInclinePlacer : MonoBehaviour {
         spr = selected.GetComponent<SpriteRenderer>();
         if (state < widthvalues.Length) {
             transform.localPosition = new Vector3(0.5f - (widthvalues[state].x % 2) / 2, 0.5f, -0.5f);
-            selected.transform.localPosition = new Vector3(0, 0, 0);
+            selected.transform.localPosition = Vector3.zero;
         }
 
         rotation = 0;
@@ -240,7 +240,7 @@ public class SlopeInclinePlacer : MonoBehaviour {
                 mesh.mesh = meshes[state];
                 // Width (3, 1) gives a sprite size of (0.96, 0.32).
                 spr.size = widthvalues[state] * 0.32f;
-                selected.transform.localPosition = new Vector3(0, 0, 0);
+                selected.transform.localPosition = Vector3.zero;
                 // Odd widths stay centred on a cell and even widths shift by half a cell: x = 3
                 // gives 0, x = 2 gives 0.5.
                 transform.localPosition = new Vector3(0.5f - (widthvalues[state].x % 2) / 2, 0.5f, -0.5f);
